@@ -350,6 +350,85 @@ namespace RenvaLix
         }
 
         /// <summary>
+        /// Makes one profile part from the template: a sketch of the section centred on the origin
+        /// of the first reference plane, the section's Description and Standard as file custom
+        /// properties, saved to path. Returns null on success and a short message on failure. The
+        /// document is closed in every case, and a failed one is never saved.
+        /// </summary>
+        static string Build(SldWorks sw, string template, Section s, string path)
+        {
+            ModelDoc2 doc = (ModelDoc2)sw.NewDocument(template, 0, 0, 0);
+            if (doc == null)
+            {
+                return "no document from the template";
+            }
+            try
+            {
+                Feature plane = FirstPlane(doc);
+                if (plane == null)
+                {
+                    return "no reference plane in the template";
+                }
+                plane.Select2(false, 0);
+                SketchManager sm = doc.SketchManager;
+                sm.InsertSketch(true);
+                Sketch sketch = (Sketch)sm.ActiveSketch;
+
+                // The catalog is in millimetres and the API takes metres.
+                double b = s.B / 1000.0;
+                double h = s.H / 1000.0;
+                double t = s.T / 1000.0;
+                if (s.Kind == "SHS" || s.Kind == "RHS" || s.Kind == "HSS")
+                {
+                    double ro = s.Ro;
+                    double ri = s.Ri;
+                    if (s.Kind != "HSS")
+                    {
+                        Radii(s.T, out ro, out ri);
+                    }
+                    RoundedRect(sm, b, h, ro / 1000.0);
+                    RoundedRect(sm, b - 2.0 * t, h - 2.0 * t, ri / 1000.0);
+                }
+                else if (s.Kind == "CHS" || s.Kind == "PIPE")
+                {
+                    sm.CreateCircleByRadius(0, 0, 0, b / 2.0);
+                    sm.CreateCircleByRadius(0, 0, 0, b / 2.0 - t);
+                }
+                else if (s.Kind == "FL" || s.Kind == "SQ")
+                {
+                    RoundedRect(sm, b, h, 0);
+                }
+                else if (s.Kind == "RD")
+                {
+                    sm.CreateCircleByRadius(0, 0, 0, b / 2.0);
+                }
+                sm.InsertSketch(true);
+                string err = CheckClosed(sketch);
+                if (err != null)
+                {
+                    return err;
+                }
+
+                CustomPropertyManager m = doc.Extension.get_CustomPropertyManager("");
+                ClearProperties(m);
+                m.Add3("Description", (int)swCustomInfoType_e.swCustomInfoText, s.Description, (int)swCustomPropertyAddOption_e.swCustomPropertyReplaceValue);
+                m.Add3("Standard", (int)swCustomInfoType_e.swCustomInfoText, s.Standard, (int)swCustomPropertyAddOption_e.swCustomPropertyReplaceValue);
+
+                int errors = 0;
+                int warnings = 0;
+                if (!doc.Extension.SaveAs(path, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, (int)swSaveAsOptions_e.swSaveAsOptions_Silent, null, ref errors, ref warnings))
+                {
+                    return "save failed, error " + errors.ToString(CultureInfo.InvariantCulture);
+                }
+                return null;
+            }
+            finally
+            {
+                sw.CloseDoc(doc.GetTitle());
+            }
+        }
+
+        /// <summary>
         /// Deletes every custom property held by the manager, and a null manager does nothing.
         /// GetNames should give an object array of names; anything else, such as null, deletes
         /// nothing.
