@@ -117,7 +117,7 @@ namespace SolidWorks.Interop.sldworks
             Sketch = sketch;
         }
 
-        public string Name
+        internal string Name
         {
             get { return name; }
         }
