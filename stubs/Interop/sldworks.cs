@@ -275,10 +275,10 @@ namespace SolidWorks.Interop.sldworks
                     for (int i = 0; i < left.Count && next < 0; i++)
                     {
                         double[] e = left[i].Ends;
-                        if (Meets(e[0], e[1], x, y) || Meets(e[2], e[3], x, y))
+                        bool forward = Meets(e[0], e[1], x, y);
+                        if (forward || Meets(e[2], e[3], x, y))
                         {
                             next = i;
-                            bool forward = Meets(e[0], e[1], x, y);
                             x = forward ? e[2] : e[0];
                             y = forward ? e[3] : e[1];
                         }

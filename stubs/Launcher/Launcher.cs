@@ -18,7 +18,6 @@ namespace SolidWorksStandIn
     public static class Launcher
     {
         private static SldWorks app;
-        private static bool patched;
 
         /// <summary>
         /// Options: --default-template PATH (the default part template preference) and
@@ -44,15 +43,11 @@ namespace SolidWorksStandIn
                     rest.Add(args[i]);
                 }
             }
-            if (!patched)
-            {
-                Harmony harmony = new Harmony("renvalix.launcher");
-                harmony.Patch(typeof(Marshal).GetMethod("GetActiveObject", new Type[] { typeof(string) }),
-                    new HarmonyMethod(typeof(Launcher).GetMethod("ActiveObject", BindingFlags.NonPublic | BindingFlags.Static)));
-                harmony.Patch(typeof(Environment).GetProperty("UserInteractive").GetGetMethod(),
-                    new HarmonyMethod(typeof(Launcher).GetMethod("Interactive", BindingFlags.NonPublic | BindingFlags.Static)));
-                patched = true;
-            }
+            Harmony harmony = new Harmony("renvalix.launcher");
+            harmony.Patch(typeof(Marshal).GetMethod("GetActiveObject", new Type[] { typeof(string) }),
+                new HarmonyMethod(typeof(Launcher).GetMethod("ActiveObject", BindingFlags.NonPublic | BindingFlags.Static)));
+            harmony.Patch(typeof(Environment).GetProperty("UserInteractive").GetGetMethod(),
+                new HarmonyMethod(typeof(Launcher).GetMethod("Interactive", BindingFlags.NonPublic | BindingFlags.Static)));
             MethodInfo main = Type.GetType("RenvaLix.Program, RenvaLix", true).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
             return (int)main.Invoke(null, new object[] { rest.ToArray() });
         }
