@@ -372,7 +372,7 @@ namespace RenvaLix
                 plane.Select2(false, 0);
                 SketchManager sm = doc.SketchManager;
                 sm.InsertSketch(true);
-                Sketch sketch = (Sketch)sm.ActiveSketch;
+                Sketch sketch = sm.ActiveSketch;
 
                 // The catalog is in millimetres and the API takes metres.
                 double b = s.B / 1000.0;
