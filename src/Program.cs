@@ -163,8 +163,7 @@ namespace RenvaLix
             int present = 0;
             int failed = 0;
 
-            List<Section> catalog = Catalog();
-            foreach (Section s in catalog)
+            foreach (Section s in Catalog())
             {
                 // --only matches Kind case-insensitively across both libraries. For example,
                 // "--only fl" keeps the EN and ASME flat bars and nothing else.
