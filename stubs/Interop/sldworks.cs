@@ -18,7 +18,6 @@ namespace SolidWorks.Interop.sldworks
     public class SldWorks
     {
         private readonly Dictionary<int, string> prefs = new Dictionary<int, string>();
-        private readonly Dictionary<string, ModelDoc2> docs = new Dictionary<string, ModelDoc2>();
         private int count;
 
         public string GetUserPreferenceStringValue(int UserPreference)
@@ -56,13 +55,14 @@ namespace SolidWorks.Interop.sldworks
                 string type = space < 0 ? l : l.Substring(0, space);
                 doc.Features.Add(new Feature(doc, type, l.Substring(type.Length).Trim()));
             }
-            docs[doc.GetTitle()] = doc;
             return doc;
         }
 
+        /// <summary>
+        /// Nothing keeps a document open here, so closing has nothing to do.
+        /// </summary>
         public void CloseDoc(string Name)
         {
-            docs.Remove(Name);
         }
     }
 
